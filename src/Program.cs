@@ -1,0 +1,10 @@
+namespace IPosUpdater
+{
+    public class Program
+    {
+        public static void Main(string[] args)
+        {
+            new Uploader().Upload();
+        }
+    }
+}
