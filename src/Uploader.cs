@@ -79,10 +79,7 @@ namespace IPosUpdater
                     {
                         if (File.GetLastWriteTime(file2) < sourceLastWrite)
                         {
-                            // The server copy is removed first because File.Copy without overwrite
-                            // throws when the target exists.
-                            File.Delete(file2);
-                            TryCopyFile(file, file2);
+                            TryCopyFile(file, file2, true);
                         }
                         else if (sourceLastWrite < DateTime.Now.AddMonths(-1 * Settings.Default.Month))
                         {
@@ -117,7 +114,7 @@ namespace IPosUpdater
 
         #region Private
 
-        private static void TryCopyFile(string sourceFile, string destFile)
+        private static void TryCopyFile(string sourceFile, string destFile, bool overwrite = false)
         {
             // RetryCount of zero or less still gets one attempt, and its failure is rethrown at
             // once.
@@ -126,9 +123,9 @@ namespace IPosUpdater
             {
                 try
                 {
-                    // Copies without overwrite, so a file that appears at the destination between
-                    // listing and copying fails every attempt.
-                    File.Copy(sourceFile, destFile);
+                    // Copies without overwrite unless asked, so a new file that appears at the
+                    // destination between listing and copying fails every attempt.
+                    File.Copy(sourceFile, destFile, overwrite);
                     break;
                 }
                 catch (Exception ex)

@@ -63,14 +63,18 @@ namespace IPosUpdater.Tests
         public void FailedCopyIsRetriedThenLogged()
         {
             Settings.Default["RetryCount"] = 2;
-            Directory.CreateDirectory(Store + "/new.txt");
+            Directory.CreateDirectory(Store);
+            File.WriteAllText(Store + "/new.txt", "old");
+            File.SetLastWriteTime(Store + "/new.txt", DateTime.Now.AddDays(-1));
 
-            new Uploader().Upload();
+            using (File.Open("upload/new.txt", FileMode.Open, FileAccess.Read, FileShare.None))
+                new Uploader().Upload();
 
             string text = File.ReadAllText(log);
             Assert.Equal(2, Regex.Matches(text, "Failed copying file").Count);
             Assert.Contains("IOException", text);
             Assert.DoesNotContain("successfully completed", text);
+            Assert.Equal("old", File.ReadAllText(Store + "/new.txt"));
         }
 
         private static void Execute(string sql, params object[] values)
