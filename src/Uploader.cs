@@ -72,14 +72,14 @@ namespace IPosUpdater
                 string name = Path.GetFileName(file);
                 DateTime sourceLastWrite = File.GetLastWriteTime(file);
 
-                foreach (string file2 in destFiles)
+                foreach (string destFile in destFiles)
                 {
-                    string name2 = Path.GetFileName(file2);
-                    if (name == name2)
+                    string destName = Path.GetFileName(destFile);
+                    if (name == destName)
                     {
-                        if (File.GetLastWriteTime(file2) < sourceLastWrite)
+                        if (File.GetLastWriteTime(destFile) < sourceLastWrite)
                         {
-                            TryCopyFile(file, file2, true);
+                            TryCopyFile(file, destFile, true);
                         }
                         else if (sourceLastWrite < DateTime.Now.AddMonths(-1 * Settings.Default.Month))
                         {
