@@ -97,14 +97,12 @@ namespace IPosUpdater
             }
 
             string[] sourceFolders = Directory.GetDirectories(sourceFolder);
-            string[] destFolders = Directory.GetDirectories(destFolder);
 
             foreach (string folder in sourceFolders)
             {
                 string name = Path.GetFileName(folder);
-                string name2 = Path.GetFileName(folder);
 
-                string dest = Path.Combine(destFolder, name2);
+                string dest = Path.Combine(destFolder, name);
                 // Subfolders are mirrored recursively with the same replace and delete rules.
                 CopyFolder(folder, dest);
             }
